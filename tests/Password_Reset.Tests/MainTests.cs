@@ -10,10 +10,11 @@ namespace Password_Reset.Tests
 {
     public class MainTests
     {
-        // Fills the named text boxes, clicks the named button and returns what each message box
-        // it showed said, closing every box from a timer as a user would.
+        // Shows the form, fills the named text boxes, clicks the named button and returns what
+        // each message box it showed said, closing every box from a timer as a user would.
         internal static List<string> Click(Main form, string button, params string[] boxes)
         {
+            form.Show();
             for (int i = 0; i < boxes.Length; i += 2)
                 form.Controls.Find(boxes[i], true)[0].Text = boxes[i + 1];
             var said = new List<string>();
@@ -36,17 +37,10 @@ namespace Password_Reset.Tests
             return said;
         }
 
-        static Main Shown()
-        {
-            var form = new Main();
-            form.Show();
-            return form;
-        }
-
         [Fact]
         public void ApplyRefusesPasswordsThatDiffer()
         {
-            using (var form = Shown())
+            using (var form = new Main())
             {
                 // An instance that refuses at once: a connection attempt would add an error box.
                 foreach (var confirm in new[] { "Other1", "secret1" })
@@ -59,7 +53,7 @@ namespace Password_Reset.Tests
         public void ApplyAsksForEachEmptySqlField()
         {
             foreach (var empty in new[] { "txtSQLInstance", "txtSQLUsername", "txtSQLPassword" })
-                using (var form = Shown())
+                using (var form = new Main())
                     Assert.Equal(new[] { "Enter a SQL username and password!" }, Click(form, "btnApply", "txtSQLUsername", "sa",
                         "txtSQLPassword", "pw", "txtNewPassword", "Secret1", "txtConfirmPassword", "Secret1", empty, ""));
         }
@@ -67,7 +61,7 @@ namespace Password_Reset.Tests
         [Fact]
         public void CloseClosesTheWindow()
         {
-            var form = Shown();
+            var form = new Main();
             Assert.Empty(Click(form, "btnClose"));
             Assert.True(form.IsDisposed);
         }
