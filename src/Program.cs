@@ -4,6 +4,7 @@ namespace Password_Reset
 {
     static class Program
     {
+        [System.STAThread]
         static void Main() => Application.Run(new Main());
     }
 }
