@@ -252,7 +252,7 @@ namespace SqlServer
                 Write((byte)0xD1);
                 foreach (var value in row)
                 {
-                    var bytes = value == null ? null : Encoding.Unicode.GetBytes(Convert.ToString(value));
+                    var bytes = value == null ? null : Encoding.Unicode.GetBytes(Database.Format(value));
                     Write((ushort)(bytes?.Length ?? 0xFFFF));
                     Write(bytes ?? new byte[0]);
                 }
