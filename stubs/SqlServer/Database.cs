@@ -113,6 +113,8 @@ namespace SqlServer
 
         public bool AtEnd => at == tokens.Count;
 
+        static bool IsName(string token) => Regex.IsMatch(token, @"^[A-Za-z_]\w*$");
+
         string Peek => AtEnd ? "" : tokens[at];
 
         bool Is(string word, int ahead = 0) => at + ahead < tokens.Count && tokens[at + ahead].Equals(word, StringComparison.OrdinalIgnoreCase);
@@ -141,10 +143,11 @@ namespace SqlServer
             if (word == "DECLARE" || word == "SET")
             {
                 var name = Next();
-                if (word == "DECLARE" && Next() != null && Accept("(")) // the type and its length
+                if (word == "DECLARE")
                 {
-                    Next();
-                    Expect(")");
+                    Next(); // the type, then its length if it has one
+                    if (Is("("))
+                        List(Next);
                 }
                 var value = word == "SET" || Is("=") ? Assigned() : row => null;
                 action = () => variables[name] = value(null);
@@ -254,7 +257,7 @@ namespace SqlServer
             var columns = new List<Expression>();
             do
             {
-                names.Add(Regex.IsMatch(Peek, @"^[A-Za-z_]\w*$") ? Peek : "");
+                names.Add(IsName(Peek) ? Peek : "");
                 columns.Add(Expression());
             }
             while (Accept(","));
@@ -330,7 +333,7 @@ namespace SqlServer
                     return rows.Count > 1 ? throw new SqlError(512, "Subquery returned more than 1 value.") : rows.Count == 0 ? null : rows[0][0];
                 };
             }
-            if (!Regex.IsMatch(token, @"^[A-Za-z_]\w*$"))
+            if (!IsName(token))
                 throw new SqlError(102, $"Incorrect syntax near '{token}'.");
             return row => row != null && row.TryGetValue(token, out var value) ? value
                 : throw new SqlError(207, $"Invalid column name '{token}'.");
