@@ -78,10 +78,7 @@ namespace SqlServer
                 try
                 {
                     var batch = new Batch(this, sql, variables, reply, (byte)(done == 0xFD ? 0xFD : 0xFF));
-                    var statements = new List<Action>();
-                    while (!batch.AtEnd)
-                        statements.Add(batch.Statement());
-                    statements.ForEach(s => s());
+                    batch.Statements(() => batch.AtEnd)();
                     reply.Done(done, 0, null);
                 }
                 catch (SqlError e)
@@ -136,7 +133,16 @@ namespace SqlServer
             return !Accept(".") ? name : name.Equals("dbo", StringComparison.OrdinalIgnoreCase) ? Next() : name + "." + Next();
         }
 
-        public Action Statement()
+        // Parses statements until end() holds; the action runs them in turn.
+        public Action Statements(Func<bool> end)
+        {
+            var statements = new List<Action>();
+            while (!end())
+                statements.Add(Statement());
+            return () => statements.ForEach(s => s());
+        }
+
+        Action Statement()
         {
             var word = Next().ToUpperInvariant();
             Action action;
@@ -159,12 +165,7 @@ namespace SqlServer
                 action = () => { if (condition(null)) then(); };
             }
             else if (word == "BEGIN")
-            {
-                var block = new List<Action>();
-                while (!Accept("END"))
-                    block.Add(Statement());
-                action = () => block.ForEach(s => s());
-            }
+                action = Statements(() => Accept("END"));
             else if (word == "UPDATE")
                 action = Update();
             else if (word == "INSERT")
